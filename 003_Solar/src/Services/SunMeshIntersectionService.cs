@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using Rhino.Collections;
+using Rhino.Geometry;
+using Rhino.Geometry.Intersect;
+using Solar.Models;
+
+namespace Solar.Services
+{
+    /// <summary>
+    /// Provides services for calculating intersections between grid cells and collections of meshes.
+    /// </summary>
+    public class SunMeshIntersectionService
+    {
+        /// <summary>
+        /// Gets the lowest intersection for each cell in a list with any mesh in a list
+        /// </summary>
+        /// <param name="meshes">List of meshes to test for intersections</param>
+        /// <param name="cells">List of cell to validate</param>
+        /// <param name="heightLimit">Maximum allowed intersection height</param>
+        /// <returns>List of cells with the most restricting height</returns>
+        public List<Cell> GetLowestIntersectionHeights(List<Mesh> meshes, List<Cell> cells, double heightLimit = 1000000)
+        {
+            // Pre-allocate list for performance
+            List<Cell> intersectingCells = new List<Cell>(cells.Count);
+
+            // Performance optimization: pre-calculate this vector once
+            Vector3d upDirection = Vector3d.ZAxis;
+
+            // For each cell...
+            foreach (var cell in cells)
+            {
+                // Create a ray from the cell point going up
+                Ray3d upRay = new Ray3d(cell.Point, upDirection);
+
+                // Starting from the cell's existing height means the result is never higher than
+                // the input, so the height only goes down across calls. The heightLimit argument
+                // is not used.
+                double lowestT = cell.Height;
+
+                // For each mesh, compute intersection and keep lowest
+                foreach (var mesh in meshes)
+                {
+                    // RayMeshIntersection returns the parameter along the ray (upDirection is unit length,
+                    // so parameter IS the distance) or -1 if no intersection
+                    double meshIndersection = Intersection.MeshRay(mesh, upRay);
+
+                    // Keep the intersection if it is below the current lowest height
+                    if (meshIndersection > 0 && double.IsFinite(meshIndersection) && meshIndersection < lowestT)
+                    {
+                        // Hits at or below zero, and infinite values, are ignored, so a mesh
+                        // touching the cell point does not drop its height to zero.
+                        lowestT = meshIndersection;
+                    }
+                }
+
+                // Returns new Cell objects so the input list keeps its values. Id is not copied
+                // and takes the Cell default.
+                Cell intersectedCell = new Cell
+                {
+                    Global = cell.Global,
+                    Local = cell.Local,
+                    Point = cell.Point,
+                    Height = lowestT
+                };
+
+                intersectingCells.Add(intersectedCell);
+            }
+            return intersectingCells;
+        }
+    }
+}
