@@ -79,7 +79,7 @@ namespace GrasshopperComponents.Models
                 var rp = vp.Plane;
                 // Only the origin and the X and Y axes are stored. Read rebuilds the plane from
                 // them, and the normal is derived from the two axes.
-                var gpPlane = new GH_Plane(
+                var gpPlane = new GH_IO.Types.GH_Plane(
                     rp.OriginX, rp.OriginY, rp.OriginZ,
                     rp.XAxis.X, rp.XAxis.Y, rp.XAxis.Z,
                     rp.YAxis.X, rp.YAxis.Y, rp.YAxis.Z

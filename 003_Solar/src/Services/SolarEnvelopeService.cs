@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;
 using Solar.Models;
@@ -165,13 +168,13 @@ public class SolarEnvelopeService
                     window,
                     contextMeshes,
                     project,
-                    calculateExpectedHeights: true,
-                    calculateVectorsMap: true,
-                    preserveExistingBlockReasons: true);
+                    trustExistingMap: true,
+                    allowEarlyExit: false,
+                    isEnvelopeEvaluation: true);
 
                 trialWindows.Add(tested);
 
-                if (tested.ComplianceStatus == Window.InsolationComplianceStatus.Noncompliant)
+                if (tested.ComplianceStatus == Window.InsolationComplianceStatus.NotOk)
                 {
                     fullPass = false;
                     // Stopping at the first failure skips the remaining windows. The partial
@@ -234,12 +237,12 @@ public class SolarEnvelopeService
                         window,
                         new List<Mesh> { trialMesh },
                         project,
-                        calculateExpectedHeights: true,
-                        calculateVectorsMap: true,
-                        preserveExistingBlockReasons: true);
+                        trustExistingMap: true,
+                        allowEarlyExit: false,
+                        isEnvelopeEvaluation: true);
                     trialWindows.Add(tested);
 
-                    if (tested.ComplianceStatus == Window.InsolationComplianceStatus.Noncompliant)
+                    if (tested.ComplianceStatus == Window.InsolationComplianceStatus.NotOk)
                     {
                         fullPass = false;
                         break;
@@ -297,15 +300,15 @@ public class SolarEnvelopeService
 
         for (int i = 0; i < result.Count; i++)
         {
-            // Vector maps are left as they are here (calculateVectorsMap false). Only compliance
-            // and expected heights are recomputed against the final voxel mesh.
+            // Existing block reasons are kept (trustExistingMap) and the whole map is evaluated
+            // against the final voxel mesh, so compliance is recomputed for it.
             result[i] = WindowInsolationService.Calculate(
                 result[i],
                 contextMeshes,
                 project,
-                calculateExpectedHeights: true,
-                calculateVectorsMap: false,
-                preserveExistingBlockReasons: true);
+                trustExistingMap: true,
+                allowEarlyExit: false,
+                isEnvelopeEvaluation: true);
         }
 
         return result;
@@ -417,19 +420,19 @@ public class SolarEnvelopeService
                 continue;
             }
 
-            // Passing considerContextBlocking false yields PreSatisfied when the window passes
-            // with context blockage ignored.
-            var statusWithContext = WindowInsolationService.DetermineComplianceStatus(window.VectorsMap!, project, considerContextBlocking: false);
-            if (statusWithContext != Window.InsolationComplianceStatus.Noncompliant)
+            // With includeUndefined false only vectors known to be sunlit count; a window that
+            // passes that way is PreSatisfied.
+            var statusWithContext = WindowInsolationService.DetermineComplianceStatus(window.VectorsMap!, project, includeUndefined: false);
+            if (statusWithContext != Window.InsolationComplianceStatus.NotOk)
             {
                 window.ParticipationStatus = Window.EnvelopeParticipationStatus.PreSatisfied;
                 continue;
             }
 
-            // A window that still fails with considerContextBlocking true is BaselineFailed;
-            // otherwise it becomes Active.
-            var statusWithoutContext = WindowInsolationService.DetermineComplianceStatus(window.VectorsMap!, project, considerContextBlocking: true);
-            window.ParticipationStatus = statusWithoutContext == Window.InsolationComplianceStatus.Noncompliant
+            // A window that still fails with includeUndefined true (unevaluated vectors counted as
+            // sunlit) is BaselineFailed; otherwise it becomes Active.
+            var statusWithoutContext = WindowInsolationService.DetermineComplianceStatus(window.VectorsMap!, project, includeUndefined: true);
+            window.ParticipationStatus = statusWithoutContext == Window.InsolationComplianceStatus.NotOk
                 ? Window.EnvelopeParticipationStatus.BaselineFailed
                 : Window.EnvelopeParticipationStatus.Active;
         }

@@ -10,6 +10,7 @@ using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Attributes;
 using Rhino.Geometry;
+using Point = System.Drawing.Point;
 
 namespace GrasshopperComponents.Components.Info
 {

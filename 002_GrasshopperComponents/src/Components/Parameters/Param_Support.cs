@@ -11,7 +11,7 @@ namespace GrasshopperComponents.Components.Parameters
     /// Grasshopper parameter that carries SupportGoo values, one item per access, listed under the
     /// Utils subcategory.
     /// </summary>
-    public class Param_Support : Components.RenleDorParam<SupportGoo>
+    public class Param_Support : RenleDorParam<SupportGoo>
     {
         public Param_Support() 
             : base(
