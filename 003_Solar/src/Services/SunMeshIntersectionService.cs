@@ -16,9 +16,10 @@ namespace Solar.Services
         /// </summary>
         /// <param name="meshes">List of meshes to test for intersections</param>
         /// <param name="cells">List of cell to validate</param>
+        /// <param name="points">Cell points, paired with the cells by index</param>
         /// <param name="heightLimit">Maximum allowed intersection height</param>
         /// <returns>List of cells with the most restricting height</returns>
-        public List<Cell> GetLowestIntersectionHeights(List<Mesh> meshes, List<Cell> cells, double heightLimit = 1000000)
+        public List<Cell> GetLowestIntersectionHeights(List<Mesh> meshes, List<Cell> cells, List<Point3d> points, double heightLimit = 1000000)
         {
             // Pre-allocate list for performance
             List<Cell> intersectingCells = new List<Cell>(cells.Count);
@@ -27,10 +28,11 @@ namespace Solar.Services
             Vector3d upDirection = Vector3d.ZAxis;
 
             // For each cell...
-            foreach (var cell in cells)
+            for (int i = 0; i < cells.Count; i++)
             {
+                var cell = cells[i];
                 // Create a ray from the cell point going up
-                Ray3d upRay = new Ray3d(cell.Point, upDirection);
+                Ray3d upRay = new Ray3d(points[i], upDirection);
 
                 // Starting from the cell's existing height means the result is never higher than
                 // the input, so the height only goes down across calls. The heightLimit argument
@@ -53,13 +55,11 @@ namespace Solar.Services
                     }
                 }
 
-                // Returns new Cell objects so the input list keeps its values. Id is not copied
-                // and takes the Cell default.
+                // Returns new Cell objects so the input list keeps its values; the points stay
+                // with the caller, in the same order.
                 Cell intersectedCell = new Cell
                 {
-                    Global = cell.Global,
-                    Local = cell.Local,
-                    Point = cell.Point,
+                    Index = cell.Index,
                     Height = lowestT
                 };
 

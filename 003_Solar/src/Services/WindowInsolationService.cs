@@ -73,7 +73,7 @@ namespace Solar.Services
 
                 // Earlier sunlit results are always cast again, because new context may now block
                 // them.
-                if (reason == Window.VectorBlockReason.None)
+                if (reason == Window.VectorBlockReason.Unblocked)
                 {
                     vectorsMap[i] = Window.VectorBlockReason.Undefined;
                     continue;
@@ -110,7 +110,7 @@ namespace Solar.Services
                 // Entries already decided count toward or reset the run without casting a ray.
                 if (currentReason != Window.VectorBlockReason.Undefined)
                 {
-                    if (currentReason != Window.VectorBlockReason.None)
+                    if (currentReason != Window.VectorBlockReason.Unblocked)
                     {
                         currentRun = 0;
                     }
@@ -155,7 +155,7 @@ namespace Solar.Services
                 }
                 else
                 {
-                    vectorsMap[i] = Window.VectorBlockReason.None;
+                    vectorsMap[i] = Window.VectorBlockReason.Unblocked;
                     currentRun++;
                 }
 
@@ -191,7 +191,7 @@ namespace Solar.Services
                 var reason = vectorsMap[i];
                 // Undefined counts as lit only when the caller opts in, for example to treat maps
                 // cut short by early exit optimistically.
-                if (!(reason == Window.VectorBlockReason.None || (includeUndefined && reason == Window.VectorBlockReason.Undefined)))
+                if (!(reason == Window.VectorBlockReason.Unblocked || (includeUndefined && reason == Window.VectorBlockReason.Undefined)))
                 {
                     currentRun = 0;
                     continue;

@@ -22,9 +22,9 @@ public static class DeadAngleHelper
     public static List<Window.VectorBlockReason> InitializeBaselineVectorMap(IList<Vector3d> sunVectors, Plane windowPlane, double windowWidth, double windowDepth)
     {
         var totalHours = sunVectors.Count;
-        // Every hour starts as FacadeFacingAway and only dead-angle hits are overwritten, so an
-        // hour that is neither keeps the FacadeFacingAway value.
-        var vectorBlockReasons = Enumerable.Repeat(Window.VectorBlockReason.FacadeFacingAway, totalHours).ToList(); // 初始化一个遮挡原因的列表，默认未被阻挡。
+        // Every hour starts as Undefined (not yet evaluated) and only dead-angle hits are
+        // overwritten, so an hour that is not blocked by a dead angle keeps the Undefined value.
+        var vectorBlockReasons = Enumerable.Repeat(Window.VectorBlockReason.Undefined, totalHours).ToList(); // 初始化一个遮挡原因的列表，默认未被阻挡。
         var deadAngle = IsBlockedByDeadAngle(sunVectors, windowPlane, windowWidth, windowDepth); // 获取窗户死角的判断结果。
 
         // 如果死角判断结果有效，则将对应的时间点标记为被死角阻挡。

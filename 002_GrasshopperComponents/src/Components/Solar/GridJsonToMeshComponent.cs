@@ -64,7 +64,7 @@ namespace GrasshopperComponents.Components.Solar
             {
                 // Deserialization failures are caught and reported, so malformed JSON never throws
                 // out of the solve.
-                grid = json.FromJson();
+                grid = GridJson.FromJson(json);
             }
             catch (Exception ex)
             {

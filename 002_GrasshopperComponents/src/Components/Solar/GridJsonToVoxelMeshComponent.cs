@@ -54,7 +54,7 @@ namespace GrasshopperComponents.Components.Solar
             Grid grid;
             try
             {
-                grid = json.FromJson();
+                grid = GridJson.FromJson(json);
             }
             catch (Exception ex)
             {

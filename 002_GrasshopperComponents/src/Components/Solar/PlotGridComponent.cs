@@ -102,7 +102,7 @@ namespace GrasshopperComponents.Components.Solar
 
             // Set output
 
-            DA.SetData(0, GridJson.ToJson(grid, writeIntermediate: true));
+            DA.SetData(0, GridJson.ToJson(grid, indented: true));
             DA.SetData(1, grid);
 
             var orderedCells = grid.Cells.OrderBy(kv => kv.Key.I).ThenBy(kv => kv.Key.J).ToList();

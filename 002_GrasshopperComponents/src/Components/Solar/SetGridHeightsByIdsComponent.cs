@@ -109,7 +109,7 @@ namespace GrasshopperComponents.Components.Solar
                 }
             }
 
-            // One Cell variable is reused and filled by TryGetCell through ref. The assignment
+            // One Cell variable is reused and filled by TryGetCell through out. The assignment
             // below goes through that reference, so it changes the cell held by the grid.
             Cell cell = default!;
             for (int i = 0; i < ids.Count; i++)
@@ -129,7 +129,7 @@ namespace GrasshopperComponents.Components.Solar
                 }
 
                 // Get cell 
-                if (!grid.TryGetCell(index, ref cell))
+                if (!grid.TryGetCell(index, out cell))
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Grid does not contain cell with index g:{index.I},{index.J}.");
                     return;
@@ -143,7 +143,7 @@ namespace GrasshopperComponents.Components.Solar
             try
             {
                 // Serialize
-                resultJson = GridJson.ToJson(grid, writeIntermediate: true);
+                resultJson = GridJson.ToJson(grid, indented: true);
             }
             catch (Exception ex)
             {

@@ -49,27 +49,25 @@ namespace GrasshopperComponents.Components.Solar
 
             // Convert points and heights to Cell objects
             var cells = new List<Cell>();
-            // Cells are built from just point and height; no ID or grid indices are set, so
-            // outputs follow the input point order.
+            // Cells are built from just the height and the points go beside them; no grid
+            // indices are set, so outputs follow the input point order.
             for (int i = 0; i < points.Count; ++i)
             {
                 cells.Add(new Cell
                 {
-                    Point = points[i],
                     Height = heights[i]
                 });
             }
 
             var service = new SunMeshIntersectionService();
             // 1e6 is passed to the service as a length limit in model units.
-            var updatedCells = service.GetLowestIntersectionHeights(meshes, cells, 1e6);
+            var updatedCells = service.GetLowestIntersectionHeights(meshes, cells, points, 1e6);
 
             var outHeights = new List<double>(updatedCells.Count);
-            var outPoints = new List<Point3d>(updatedCells.Count);
+            var outPoints = new List<Point3d>(points);
             foreach (var cell in updatedCells)
             {
                 outHeights.Add(cell.Height);
-                outPoints.Add(cell.Point);
             }
 
             DA.SetDataList(0, outHeights);
