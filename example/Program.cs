@@ -1,15 +1,11 @@
 // The start: does the host's part and no more. It loads the plug-in as Grasshopper does, lists what it
 // finds, then solves one short chain on made-up input through the stand-in SDK (see README).
 using System;
-using System.Collections;
 using System.Linq;
 using System.Reflection;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Data;
-using GrasshopperComponents;
 using GrasshopperComponents.Components.Solar;
 using GrasshopperComponents.Components.Utils;
-using Rhino.Geometry;
 
 internal static class Program
 {
@@ -28,41 +24,30 @@ internal static class Program
 
         // Solve: Sun Vector SunCalc -> Create Context -> Create Windows -> Window Insolation (units: mm).
         var sunCalc = Solve(new SunVectorSunCalcComponent(), 55.75, 4, 22, 10);
-        var config = sunCalc.Params.Output[1].VolatileData.AllData()[0];
+        var config = sunCalc.Out(1)[0];
 
-        var house = Rectangle(0, 0, 20000, 10000);
-        var block = Rectangle(0, -25000, 20000, -15000);
+        var house = Host.Rectangle(0, 0, 20000, 10000);
+        var block = Host.Rectangle(0, -25000, 20000, -15000);
         var context = Solve(new CreateContextComponent(), new[] { house, block }, new[] { 9000.0, 30000.0 }, null);
-        var meshes = context.Params.Output[0].VolatileData.AllData();
+        var meshes = context.Out(0);
 
         var windows = Solve(new CreateWindowsComponent(), meshes[0], config);
-        var southWindow = windows.Params.Output[0].VolatileData.AllData().First();
+        var southWindow = windows.Out(0).First();
         Solve(new WindowInsolationComponent(), meshes, southWindow, config, false);
         return 0;
     }
 
-    private static Curve Rectangle(double x0, double y0, double x1, double y1) =>
-        new PolylineCurve(new Polyline(new[] { new Point3d(x0, y0, 0), new Point3d(x1, y0, 0), new Point3d(x1, y1, 0), new Point3d(x0, y1, 0), new Point3d(x0, y0, 0) }));
-
-    // Feeds each input (a list for IEnumerable values, nothing for null), solves once and prints the results.
+    // Solves through the host's part, then prints each output and message.
     private static GH_Component Solve(GH_Component component, params object[] inputs)
     {
-        for (int i = 0; i < inputs.Length; i++)
-        {
-            if (inputs[i] is IEnumerable list && !(inputs[i] is string))
-                component.Params.Input[i].AddVolatileDataList(new GH_Path(0), list);
-            else if (inputs[i] != null)
-                component.Params.Input[i].AddVolatileData(new GH_Path(0), 0, inputs[i]);
-        }
-
-        component.ComputeData();
+        Host.Solve(component, inputs);
         Console.WriteLine();
         Console.WriteLine($"== {component.Name}");
-        foreach (var output in component.Params.Output)
+        for (int i = 0; i < component.Params.Output.Count; i++)
         {
-            var data = output.VolatileData.AllData();
+            var data = component.Out(i);
             var shown = string.Join(", ", data.Take(4).Select(d => d?.ToString().Replace(Environment.NewLine, " | ")));
-            Console.WriteLine($"  {output.Name} ({data.Count}): {shown}{(data.Count > 4 ? ", ..." : "")}");
+            Console.WriteLine($"  {component.Params.Output[i].Name} ({data.Count}): {shown}{(data.Count > 4 ? ", ..." : "")}");
         }
         foreach (GH_RuntimeMessageLevel level in Enum.GetValues(typeof(GH_RuntimeMessageLevel)))
             foreach (var message in component.RuntimeMessages(level))
