@@ -240,10 +240,8 @@ public static class SunMeshHelper
         double minZ = double.MaxValue;
         foreach (var corner in corners)
         {
-            // The plane's height straight above the corner, from n·(p - o) = 0 solved for Z;
-            // a vertical plane has no such height and caps nothing.
+            // The plane's height straight above the corner, from n·(p - o) = 0 solved for Z.
             var n = plane.ZAxis;
-            if (Math.Abs(n.Z) < 1e-12) continue;
             double z = plane.Origin.Z - (n.X * (corner.X - plane.Origin.X) + n.Y * (corner.Y - plane.Origin.Y)) / n.Z;
             minZ = Math.Min(minZ, z);
         }
