@@ -62,7 +62,7 @@ namespace Common.Models
         /// Mesh.Transform is not part of the host API available here, so the mesh is rebuilt from
         /// its vertices, transformed as a polyline, and its faces.
         /// </summary>
-        private static Mesh TransformMesh(Mesh mesh, Transform xform)
+        internal static Mesh TransformMesh(Mesh mesh, Transform xform)
         {
             var vertices = new Polyline(mesh.Vertices.Count);
             for (int i = 0; i < mesh.Vertices.Count; i++)

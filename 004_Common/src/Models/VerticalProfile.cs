@@ -85,18 +85,8 @@ namespace Common.Models
             else
                 throw new InvalidOperationException("An open section needs a positive thickness.");
 
-            // The mesh is built around world XY and mapped vertex by vertex onto the profile plane,
-            // since Mesh.Transform is not part of the host API available here.
-            var placed = new Mesh();
-            for (int i = 0; i < mesh.Vertices.Count; i++)
-            {
-                var v = Point3d.FromPoint3f(mesh.Vertices[i]);
-                placed.Vertices.Add(Plane.PointAt(v.X, v.Y, v.Z));
-            }
-            for (int i = 0; i < mesh.Faces.Count; i++)
-                placed.Faces.AddFace(mesh.Faces[i]);
-            placed.Normals.ComputeNormals();
-            return placed;
+            // The mesh is built around world XY and then placed on the profile plane.
+            return Panel.TransformMesh(mesh, Rhino.Geometry.Transform.PlaneToPlane(Rhino.Geometry.Plane.WorldXY, Plane));
         }
 
         /// <summary>
