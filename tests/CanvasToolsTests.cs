@@ -214,10 +214,12 @@ namespace Tests
             using (var g = Graphics.FromImage(bitmap))
             {
                 g.Clear(Color.White);
+                // Both passes in the canvas's order: the body must not cover the button.
                 attributes.RenderToCanvas(canvas, g, GH_CanvasChannel.Wires);
-                // The dark button fills the 22-unit band at the bottom of the bounds.
+                attributes.RenderToCanvas(canvas, g, GH_CanvasChannel.Objects);
+                // The dark button fills the 22-unit band at the bottom of the bounds; the light body stays above it.
                 Assert.True(bitmap.GetPixel((int)(b.Left + b.Width / 2), (int)(b.Bottom - 11)).GetBrightness() < 0.3f);
-                Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel((int)(b.Left + b.Width / 2), (int)(b.Top + 5)).ToArgb());
+                Assert.True(bitmap.GetPixel((int)(b.Left + b.Width / 2), (int)(b.Top + 5)).GetBrightness() > 0.5f);
 
                 Assert.Equal(GH_ObjectResponse.Handled,
                     attributes.RespondToMouseDown(canvas, new GH_CanvasMouseEvent(MouseButtons.Left, new PointF(b.Left + 5, b.Bottom - 5))));

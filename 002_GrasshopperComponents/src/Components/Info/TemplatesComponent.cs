@@ -321,7 +321,7 @@ namespace GrasshopperComponents.Components.Info
             {
                 base.Render(canvas, graphics, channel);
 
-                if (channel != GH_CanvasChannel.Wires)
+                if (channel != GH_CanvasChannel.Objects)
                     return;
 
                 var buttonRect = GH_Convert.ToRectangle(_buttonBounds);
