@@ -94,6 +94,20 @@ namespace Tests
             Assert.Equal(24, Volume(result), 9);
         }
 
+        // A triangle and a pentagon, clockwise, at z = 1000: closed solids whose every face points out.
+        [Theory]
+        [InlineData(new[] { 0.0, 0, 0, 3000, 4000, 0 }, 5, 6000000)]
+        [InlineData(new[] { 0.0, 0, -1000, 2000, 2000, 4000, 5000, 2000, 4000, 0 }, 11, 16000000)]
+        public void ContextContourExtrudesIntoAClosedOutwardSolid(double[] xy, int faces, double area)
+        {
+            var contour = new Polyline(Enumerable.Range(0, xy.Length / 2 + 1).Select(i => new Point3d(xy[2 * i % xy.Length], xy[(2 * i + 1) % xy.Length], 1000)));
+            var mesh = new Solar.Models.Context("c", new Mesh(), contour) { Height = 3000 }.ContourToMesh();
+            Assert.Equal(faces, mesh.Faces.Count);
+            Assert.True(mesh.IsClosed);
+            Assert.Equal(area * 3000, Volume(mesh), 3);
+            Assert.All(Enumerable.Range(0, mesh.Faces.Count), f => Assert.True(mesh.FaceNormals[f].Z * (mesh.Vertices[mesh.Faces[f].A].Z - 2500) >= 0));
+        }
+
         [Fact]
         public void OutlineJoinsTwoTouchingRectanglesDrawnAsSegments()
         {

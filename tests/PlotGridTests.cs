@@ -154,6 +154,9 @@ namespace Tests
             // Under both meshes the lower hit wins; no hit keeps the height; a hit above the height does not raise it.
             Assert.Equal(new[] { 3000.0, 10000.0, 2000.0 }, c.Out<double>(0));
             Assert.Equal(points, c.Out<Point3d>(1));
+            // The height limit caps a cell that no mesh hits.
+            var capped = new SunMeshIntersectionService().GetLowestIntersectionHeights(new List<Mesh> { Square(3000) }, new List<Cell> { new Cell { Height = 10000 } }, new List<Point3d> { points[1] }, 4000);
+            Assert.Equal(4000, capped.Single().Height);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Rhino;
 using Rhino.Geometry;
@@ -16,6 +17,7 @@ namespace Solar.Models
         /// <summary>
         /// Initializes a new instance of the <see cref="Context"/> class with default empty values.
         /// </summary>
+        [SetsRequiredMembers]
         public Context() : this(string.Empty, new Mesh(), new Polyline()) { }
 
         /// <summary>
@@ -25,6 +27,7 @@ namespace Solar.Models
         /// <param name="mesh">The mesh that defines the plot's surface.</param>
         /// <param name="contour">The contour that defines the plot's boundary.</param>
         /// <exception cref="ArgumentNullException">Thrown when id or mesh is null.</exception>
+        [SetsRequiredMembers]
         public Context(string id, Mesh mesh, Polyline contour)
         {
             // Unlike Mesh, a null contour is allowed here, and ContourToMesh checks for it later.
@@ -147,20 +150,20 @@ namespace Solar.Models
         private void CreateCap(Mesh mesh, List<int> vertexIndices, bool isTop)
         {
             // A MeshFace holds at most four corners, so for more vertices this face only stands in
-            // until it is replaced below.
+            // (with its first four corners) until it is replaced below.
             MeshFace face = new MeshFace();
             int numVertices = vertexIndices.Count;
 
             if (isTop)
             {
-                for (int i = 0; i < numVertices; i++)
+                for (int i = 0; i < numVertices && i < 4; i++)
                 {
                     face[i] = vertexIndices[i];
                 }
             }
             else
             {
-                for (int i = 0; i < numVertices; i++)
+                for (int i = 0; i < numVertices && i < 4; i++)
                 {
                     // The bottom cap runs in reverse so that its normal points down, away from the
                     // solid.
@@ -168,17 +171,21 @@ namespace Solar.Models
                 }
             }
 
-            mesh.Faces.AddFace(face);
+            // A triangle repeats its third corner as the fourth.
+            if (numVertices == 3)
+                face[3] = face[2];
+
+            int placeholder = mesh.Faces.AddFace(face);
 
             if (numVertices > 4)
             {
+                // The cap polygon runs in the same order as the face, and is closed.
+                var capIndices = isTop ? vertexIndices : Enumerable.Reverse(vertexIndices).ToList();
                 Mesh capMesh = Mesh.CreateFromClosedPolyline(
-                    new Polyline(vertexIndices.Select(i => Point3d.FromPoint3f(mesh.Vertices[i]))));
+                    new Polyline(capIndices.Append(capIndices[0]).Select(i => Point3d.FromPoint3f(mesh.Vertices[i]))));
 
                 mesh.Append(capMesh);
-                // Removes the last face, which is the final face of the appended cap mesh, not the
-                // placeholder added above.
-                mesh.Faces.RemoveAt(mesh.Faces.Count - 1);
+                mesh.Faces.RemoveAt(placeholder);
             }
         }
 

@@ -449,7 +449,9 @@ public class SolarEnvelopeService
         List<(Point2d p1, Point2d p2)> grid2DEdges,
         Window resultWindow)
     {
-        var vectorStatusList = resultWindow.VectorsMap is null
+        // A map whose length differs from the vector count is rebuilt, because its indices would
+        // not match.
+        var vectorStatusList = resultWindow.VectorsMap is null || resultWindow.VectorsMap.Count != sunVectors.Count
             ? Enumerable.Repeat(Window.VectorBlockReason.Undefined, sunVectors.Count).ToList()
             : new List<Window.VectorBlockReason>(resultWindow.VectorsMap);
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Rhino.Collections;
 using Rhino.Geometry;
@@ -34,10 +35,9 @@ namespace Solar.Services
                 // Create a ray from the cell point going up
                 Ray3d upRay = new Ray3d(points[i], upDirection);
 
-                // Starting from the cell's existing height means the result is never higher than
-                // the input, so the height only goes down across calls. The heightLimit argument
-                // is not used.
-                double lowestT = cell.Height;
+                // Starting from the cell's existing height, capped at heightLimit, means the result
+                // is never higher than either, so the height only goes down across calls.
+                double lowestT = Math.Min(cell.Height, heightLimit);
 
                 // For each mesh, compute intersection and keep lowest
                 foreach (var mesh in meshes)

@@ -24,8 +24,6 @@ namespace Solar.Services
             // Determine latitude zone
             string latitudeZone;
             int requiredMinutes;
-            // Unlike the exclusion below, exactly 58 degrees falls in the Central zone here, yet
-            // gets the 90-minute exclusion.
             if (latitude > 58)
             {
                 latitudeZone = "Northern (>58°)";
@@ -57,7 +55,7 @@ namespace Solar.Services
             }
 
             // Exclusion time: 1.5 hours for northern, 1 hour for central/southern
-            int exclusionMinutes = latitude >= 58 ? 90 : 60;
+            int exclusionMinutes = latitude > 58 ? 90 : 60;
 
             // Calculate sunrise and sunset for the calculation date
             double latRad = Math.PI * latitude / 180.0;

@@ -32,16 +32,16 @@ public static class SunPositionUtils
         cosAz = Math.Max(-1, Math.Min(1, cosAz));
         double az = Math.Acos(cosAz);
 
-        // Adjust azimuth sign: morning azimuth east of south negative, afternoon east positive
+        // Adjust azimuth side: the morning sun is east of the meridian, the afternoon sun west
         if (hour < 12.0)
         {
-            // Acos gives 0..180 from south; before noon it is mapped east of south (below 180),
-            // after noon west (above 180), giving a bearing from north.
-            azimuth = 180.0 - (az * 180.0 / Math.PI);
+            // Acos gives 0..180 measured from north; before noon that is already the bearing
+            // (east side), after noon it is mirrored to the west side (above 180).
+            azimuth = az * 180.0 / Math.PI;
         }
         else
         {
-            azimuth = 180.0 + (az * 180.0 / Math.PI);
+            azimuth = 360.0 - (az * 180.0 / Math.PI);
         }
 
         // Normalize azimuth [0,360)
@@ -66,9 +66,9 @@ public static class SunPositionUtils
 
         // Spherical coordinate to Cartesian vector
         double x = Math.Sin(zenithRad) * Math.Sin(azimuthRad);
-        // The minus sign means azimuth 0 (north) maps to -Y and 180 to +Y. Example: azimuth 90,
+        // North is +Y, so azimuth 0 (north) maps to +Y and 180 to -Y. Example: azimuth 90,
         // zenith 90 gives (1, 0, 0).
-        double y = -Math.Sin(zenithRad) * Math.Cos(azimuthRad);
+        double y = Math.Sin(zenithRad) * Math.Cos(azimuthRad);
         double z = Math.Cos(zenithRad);
 
         return new Vector3d(x, y, z);

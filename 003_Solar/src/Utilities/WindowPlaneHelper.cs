@@ -144,10 +144,10 @@ public static class WindowPlaneHelper
             return newIdx;
         }
 
+        // An input mesh may come without face normals, so they are computed before being read.
+        source.FaceNormals.ComputeFaceNormals();
         for (int i = 0; i < source.Faces.Count; i++)
         {
-            // Reads source.FaceNormals directly, so the source mesh must already have face normals
-            // for each face.
             bool isHorizontal = Math.Abs(source.FaceNormals[i].Z) > 1.0 - horizontalTolerance;
             if (isHorizontal)
             {
@@ -213,6 +213,8 @@ public static class WindowPlaneHelper
                 continue;
             }
 
+            // GetOutwardNormalAtPoint reads the face normals, which an input mesh may lack.
+            mesh.FaceNormals.ComputeFaceNormals();
             var polylines = Intersection.MeshPlane(mesh, cutTest);
             if (polylines is null || polylines.Length == 0)
             {
