@@ -169,6 +169,15 @@ namespace Tests
         }
 
         [Fact]
+        public void HoleOnAFacadePanelLiesInThePanelPlane()
+        {
+            var facade = new Rectangle3d(new Plane(new Point3d(0, 200, 0), Vector3d.XAxis, Vector3d.ZAxis), new Interval(0, 90), new Interval(0, 100));
+            var hole = new Hole(facade, new Point2d(0.5, 0.5), new ParamIntervals(new Interval(0, 1), new Interval(0, 1)), 0, 10, 1, null);
+            Assert.All(hole.OuterGeo.Concat(hole.InnerGeo), p => Assert.Equal(200, p.Y, 9));
+            Assert.All(Enumerable.Range(0, hole.Mesh.Vertices.Count), i => Assert.Equal(200, hole.Mesh.Vertices[i].Y, 3));
+        }
+
+        [Fact]
         public void PanelCellsFitInsideOffsetWithoutOverlap()
         {
             var rect = new Rectangle3d(Plane.WorldXY, new Interval(0, 90), new Interval(0, 100));

@@ -42,7 +42,7 @@ namespace Common.Models
 
         public Hole(Rectangle3d panelBoundary, Point2d localParameter, ParamIntervals intervals, double minCut, double size, double gapBetweenCells, ImageCache image)
         {
-            var plane = new Plane(panelBoundary.PointAt(localParameter.X, localParameter.Y), Vector3d.XAxis, Vector3d.YAxis);
+            var plane = new Plane(panelBoundary.PointAt(localParameter.X, localParameter.Y), panelBoundary.Plane.XAxis, panelBoundary.Plane.YAxis);
             Plane = plane;
 
             var globalParameter = new Point2d(intervals.UInterval.ParameterAt(localParameter.X), intervals.VInterval.ParameterAt(localParameter.Y));
