@@ -61,7 +61,7 @@ namespace Grasshopper.Kernel.Data
 
         public IList get_Branch(GH_Path path) => get_DataList(path);
 
-        internal List<T> EnsurePath(GH_Path path)
+        public List<T> EnsurePath(GH_Path path)
         {
             if (!m_branches.TryGetValue(path, out var b))
             {

@@ -17,6 +17,8 @@ namespace GrasshopperComponents.Components.Info
     public class TemplatesComponent : RalriTo
     {
         private const int ButtonHeight = 22;
+        // The last dropdown shown; it is disposed when the next one is built.
+        private ContextMenuStrip? _templatesDropdown;
 
         public TemplatesComponent()
             : base(
@@ -239,7 +241,8 @@ namespace GrasshopperComponents.Components.Info
 
         internal void ShowTemplatesDropdown(Point screenLocation)
         {
-            var contextMenu = new ContextMenuStrip();
+            _templatesDropdown?.Dispose();
+            var contextMenu = _templatesDropdown = new ContextMenuStrip();
 
             var templates = GetAvailableTemplates();
 

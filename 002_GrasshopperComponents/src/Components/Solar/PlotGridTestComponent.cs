@@ -22,7 +22,7 @@ namespace GrasshopperComponents.Components.Solar
         }
 
         public override Guid ComponentGuid
-            => new Guid("4A93F6E8-7F6D-4D71-B2C5-6B40E53D1B54");
+            => new Guid("DA37604D-74F7-45EE-B936-9CABD550BD54");
         protected override bool IsDeveloperOnly => true;
         protected override System.Drawing.Bitmap Icon => null;
 

@@ -108,13 +108,12 @@ namespace GrasshopperComponents.Components.Solar
             }
 
             var contextMeshes = new List<Mesh>();
-            if (!DA.GetDataList(3, contextMeshes) || contextMeshes.Count == 0)
+            // A list made only of null meshes counts as missing.
+            if (!DA.GetDataList(3, contextMeshes) || contextMeshes.All(m => m == null))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Context Meshes are required for shadow analysis.");
                 return;
             }
-            // Null meshes are dropped after the count check, so a list made only of nulls passes
-            // the check above and reaches the service empty.
             contextMeshes = contextMeshes.Where(m => m != null).ToList();
 
             var trustInput = new List<bool>();
@@ -168,6 +167,7 @@ namespace GrasshopperComponents.Components.Solar
                 // index w, but its branch stays empty, so branch numbers keep matching list
                 // positions.
                 var path = new Grasshopper.Kernel.Data.GH_Path(0, w);
+                mapTree.EnsurePath(path);
                 if (resultWindows[w].VectorsMap != null)
                 {
                     foreach (var reason in resultWindows[w].VectorsMap!)

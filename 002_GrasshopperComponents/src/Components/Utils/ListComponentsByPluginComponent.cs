@@ -607,7 +607,7 @@ namespace GrasshopperComponents.Components.Utils
                     var obj = doc.FindObject(gid, true);
                     if (obj == null) continue;
 
-                    if (filteredSet != null && filteredSet.Count > 0 && !filteredSet.Contains(obj))
+                    if (filteredSet != null && !filteredSet.Contains(obj))
                         continue;
 
                     var line = $"{obj.GetType().Name} :: {SafeName(obj.NickName, obj.Name)} ({obj.InstanceGuid})";
