@@ -55,6 +55,11 @@ public static class WindowPlaneHelper
             return [];
         }
 
+        // An input mesh may come without face normals, so they are computed once, before any
+        // point reads them.
+        foreach (var mesh in meshes)
+            mesh?.FaceNormals.ComputeFaceNormals();
+
         var result = new List<Plane>();
         for (int i = 0; i < points.Count; i++)
         {
@@ -144,8 +149,7 @@ public static class WindowPlaneHelper
             return newIdx;
         }
 
-        // An input mesh may come without face normals, so they are computed before being read.
-        source.FaceNormals.ComputeFaceNormals();
+        // Reads source.FaceNormals, which ProjectPointsToMeshPlanes has computed.
         for (int i = 0; i < source.Faces.Count; i++)
         {
             bool isHorizontal = Math.Abs(source.FaceNormals[i].Z) > 1.0 - horizontalTolerance;
