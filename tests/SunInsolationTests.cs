@@ -60,6 +60,7 @@ namespace Tests
         [Theory]
         [InlineData(45.0, 90, 60)]
         [InlineData(55.75, 120, 60)]
+        [InlineData(58.0, 120, 60)]
         [InlineData(60.0, 150, 90)]
         public void OrdinanceGivesZoneMinutesAndVectorsInsideTheCalcWindow(double lat, int required, int exclusion)
         {

@@ -146,9 +146,9 @@ namespace Solar.Services
             }
 
             // LATE FILTER: Exclusion zone filter
-            // - If latitude >= 58, remove 1.5 hours worth of vectors from each end (sunset/sunrise)
-            // - If latitude < 58, remove 1 hour worth of vectors from each end (sunset/sunrise)
-            int exclusionSteps = (int)Math.Round((latitude >= 58 ? 90.0 : 60.0) / stepMinutes);
+            // - If latitude > 58, remove 1.5 hours worth of vectors from each end (sunset/sunrise)
+            // - If latitude <= 58, remove 1 hour worth of vectors from each end (sunset/sunrise)
+            int exclusionSteps = (int)Math.Round((latitude > 58 ? 90.0 : 60.0) / stepMinutes);
             // Removing the tail first keeps the start index at 0 valid for the second removal.
             vectors.RemoveRange(vectors.Count - exclusionSteps, exclusionSteps); // Remove from sunset end
             vectors.RemoveRange(0, exclusionSteps);                              // Remove from sunrise end
