@@ -58,7 +58,7 @@ namespace Solar.Models
         public double Height { get; set; } = 0;
 
 
-        #region Mehtods
+        #region Methods
 
         /// <summary>
         /// Extrudes the closed contour by Height into a solid with side walls and bottom and top

@@ -16,19 +16,19 @@ namespace Solar.Services;
         /// </summary>
         /// <returns>
         /// A tuple containing:
-        /// 1. A list of total insolation hours (parallel to points list).
+        /// 1. A list of total insolation minutes (parallel to points list).
         /// 2. A list of raw boolean detail lists for each vector (parallel to points list).
         /// If false: Sun is BLOCKED by context.
         /// </returns>
-        public static (List<double> TotalHours, List<List<bool>> DetailedResults) Calculate(List<Point3d> points, List<Mesh> contextMeshes, ProjectConfig config)
+        public static (List<double> TotalMinutes, List<List<bool>> DetailedResults) Calculate(List<Point3d> points, List<Mesh> contextMeshes, ProjectConfig config)
         {
-            var hours = new List<double>();
+            var minutes = new List<double>();
             var detailedResults = new List<List<bool>>();
 
             // The result lists are empty when input is missing or the config fails IsValid;
             // otherwise both stay parallel to points.
             if (points == null || points.Count == 0 || config == null || !config.IsValid())
-                return (hours, detailedResults);
+                return (minutes, detailedResults);
 
             var sunVectors = config.SunVectors;
             var minutesPerVector = config.MinutesPerVector;
@@ -60,13 +60,12 @@ namespace Solar.Services;
                     }
                 }
 
-                // The total is in minutes despite the hours name. With 60 vectors at 10 minutes
-                // each and 45 unblocked, 450 is stored.
-                hours.Add(totalMinutes);
+                // With 60 vectors at 10 minutes each and 45 unblocked, 450 is stored.
+                minutes.Add(totalMinutes);
                 detailedResults.Add(pointDetails);
             }
 
-            return (hours, detailedResults);
+            return (minutes, detailedResults);
         }
 
         private static bool IsBlocked(Point3d point, Vector3d sunVector, Mesh mesh)

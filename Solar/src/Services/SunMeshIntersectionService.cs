@@ -44,14 +44,14 @@ namespace Solar.Services
                 {
                     // RayMeshIntersection returns the parameter along the ray (upDirection is unit length,
                     // so parameter IS the distance) or -1 if no intersection
-                    double meshIndersection = Intersection.MeshRay(mesh, upRay);
+                    double meshIntersection = Intersection.MeshRay(mesh, upRay);
 
                     // Keep the intersection if it is below the current lowest height
-                    if (meshIndersection > 0 && double.IsFinite(meshIndersection) && meshIndersection < lowestT)
+                    if (meshIntersection > 0 && double.IsFinite(meshIntersection) && meshIntersection < lowestT)
                     {
                         // Hits at or below zero, and infinite values, are ignored, so a mesh
                         // touching the cell point does not drop its height to zero.
-                        lowestT = meshIndersection;
+                        lowestT = meshIntersection;
                     }
                 }
 

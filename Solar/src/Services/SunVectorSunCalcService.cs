@@ -76,7 +76,7 @@ namespace Solar.Services
             int year = 2000;
             double horizonThreshold = 0.0;
             double? prevElevation = null;
-            double? prevMinutes = null;
+            double? prevHours = null;
             double? sunriseFraction = null;
             double? sunsetFraction = null;
 
@@ -88,7 +88,7 @@ namespace Solar.Services
                 var date = new DateTime(year, month, day, hour, minute, 0, DateTimeKind.Unspecified);
                 double azimuthDegrees;
                 double elevationDegrees = SunPositionUtils.SolarElevationSimple(date, latitude, out azimuthDegrees);
-                double currentFraction = hour + minute / 60.0;
+                double currentHours = hour + minute / 60.0;
 
                 // Interpolate sunrise
                 if (!inDaylight && elevationDegrees > horizonThreshold && prevElevation.HasValue && prevElevation.Value <= horizonThreshold)
@@ -96,15 +96,14 @@ namespace Solar.Services
                     // Linear interpolation of the zero crossing, e.g. -2 then +3 degrees gives a
                     // fraction of 0.4 of the step.
                     var fraction = (horizonThreshold - prevElevation.Value) / (elevationDegrees - prevElevation.Value);
-                    // Despite the names, prevMinutes and currentFraction hold hours, so the result
-                    // is in hours as TimeSpan.FromHours expects.
-                    sunriseFraction = prevMinutes + (currentFraction - prevMinutes) * fraction;
+                    // The result is in hours, as TimeSpan.FromHours expects.
+                    sunriseFraction = prevHours + (currentHours - prevHours) * fraction;
                 }
                 // Interpolate sunset
                 if (inDaylight && elevationDegrees <= horizonThreshold && prevElevation.HasValue && prevElevation.Value > horizonThreshold)
                 {
                     var fraction = (horizonThreshold - prevElevation.Value) / (elevationDegrees - prevElevation.Value);
-                    sunsetFraction = prevMinutes + (currentFraction - prevMinutes) * fraction;
+                    sunsetFraction = prevHours + (currentHours - prevHours) * fraction;
                 }
 
                 if (elevationDegrees > horizonThreshold)
@@ -120,7 +119,7 @@ namespace Solar.Services
                 }
 
                 prevElevation = elevationDegrees;
-                prevMinutes = currentFraction;
+                prevHours = currentHours;
             }
 
             // Polar day or polar night has no crossing, so fixed 06:00 and 18:00 times are

@@ -124,7 +124,7 @@ namespace Solar.Services
                 var vector = sunVectors[i];
                 vector.Unitize();
                 var ray = new Ray3d(window.Plane.Origin, vector);
-                bool sunlit = false;
+                bool blocked = false;
 
                 for (int m = 0; m < evaluationMeshes.Count; m++)
                 {
@@ -143,13 +143,11 @@ namespace Solar.Services
                     vectorsMap[i] = isEnvelopeEvaluation
                         ? Window.VectorBlockReason.BlockedByEnvelope
                         : Window.VectorBlockReason.BlockedByContext;
-                    // The flag is set when a mesh is hit, so a true value here means the vector is
-                    // blocked, not lit.
-                    sunlit = true;
+                    blocked = true;
                     break;
                 }
 
-                if (sunlit)
+                if (blocked)
                 {
                     currentRun = 0;
                 }
@@ -182,9 +180,7 @@ namespace Solar.Services
             int requiredPartial = (int)Math.Ceiling((config.RequiredInsolationMinutes + 30d) / config.MinutesPerVector);
             int currentRun = 0;
             int maxRun = 0;
-            // Despite the name, this counts vectors, not minutes, so it is compared with a vector
-            // count.
-            int cumulativeSunlitMinutes = 0;
+            int cumulativeSunlitVectors = 0;
 
             for (int i = 0; i < vectorsMap.Count; i++)
             {
@@ -198,7 +194,7 @@ namespace Solar.Services
                 }
 
                 currentRun++;
-                cumulativeSunlitMinutes++;
+                cumulativeSunlitVectors++;
                 if (currentRun > maxRun)
                 {
                     maxRun = currentRun;
@@ -212,7 +208,7 @@ namespace Solar.Services
 
             // The longest run must also cover at least 60 minutes, e.g. 12 vectors at 5 minutes
             // each. This uses real division, so a 7-minute step needs at least 9 vectors.
-            if (cumulativeSunlitMinutes >= requiredPartial && maxRun >= PARTIAL_COMPLIANCE_MIN_RUN_MINUTES / config.MinutesPerVector)
+            if (cumulativeSunlitVectors >= requiredPartial && maxRun >= PARTIAL_COMPLIANCE_MIN_RUN_MINUTES / config.MinutesPerVector)
             {
                 return Window.InsolationComplianceStatus.PartialOk;
             }

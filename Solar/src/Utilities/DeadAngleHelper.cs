@@ -21,14 +21,14 @@ public static class DeadAngleHelper
     /// <returns>返回一个列表，包含每个时间点对应的遮挡原因（是否被死角阻挡）。</returns>
     public static List<Window.VectorBlockReason> InitializeBaselineVectorMap(IList<Vector3d> sunVectors, Plane windowPlane, double windowWidth, double windowDepth)
     {
-        var totalHours = sunVectors.Count;
-        // Every hour starts as Undefined (not yet evaluated) and only dead-angle hits are
-        // overwritten, so an hour that is not blocked by a dead angle keeps the Undefined value.
-        var vectorBlockReasons = Enumerable.Repeat(Window.VectorBlockReason.Undefined, totalHours).ToList(); // 初始化一个遮挡原因的列表，默认未被阻挡。
+        var vectorCount = sunVectors.Count;
+        // Every vector starts as Undefined (not yet evaluated) and only dead-angle hits are
+        // overwritten, so a vector that is not blocked by a dead angle keeps the Undefined value.
+        var vectorBlockReasons = Enumerable.Repeat(Window.VectorBlockReason.Undefined, vectorCount).ToList(); // 初始化一个遮挡原因的列表，默认未定义。
         var deadAngle = IsBlockedByDeadAngle(sunVectors, windowPlane, windowWidth, windowDepth); // 获取窗户死角的判断结果。
 
         // 如果死角判断结果有效，则将对应的时间点标记为被死角阻挡。
-        for (int i = 0; i < totalHours && i < deadAngle.Length; i++)
+        for (int i = 0; i < vectorCount && i < deadAngle.Length; i++)
         {
             if (deadAngle[i])
             {

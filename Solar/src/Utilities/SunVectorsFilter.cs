@@ -9,7 +9,7 @@ namespace Solar.Utilities
     /// </summary>
     internal static class SunVectorsFilter
     {
-        private static Window FilterbyWindow(SunVectors sunVectors, Window window)
+        private static Window FilterByWindow(SunVectors sunVectors, Window window)
         {
             return new Window { };
         }

@@ -70,15 +70,14 @@ public static class WindowPlaneHelper
                 continue;
             }
 
-            // Despite its name this is the face normal as stored; the origin is moved against it
-            // by half the depth.
-            var inwardNormal = best.Value.normal;
+            // The origin is moved against the face normal by half the depth.
+            var outwardNormal = best.Value.normal;
             // A single depth applies to every point; beyond a longer list's end the 380 default is
             // used.
             double depthRaw = ResolveDepthValue(depths, i);
             double depthHalf = depthRaw*0.5;
-            var planeOrigin = best.Value.point - inwardNormal * depthHalf;
-            var plane = CreateWindowPlane(planeOrigin, inwardNormal);
+            var planeOrigin = best.Value.point - outwardNormal * depthHalf;
+            var plane = CreateWindowPlane(planeOrigin, outwardNormal);
             result.Add(plane);
         }
 
@@ -267,8 +266,8 @@ public static class WindowPlaneHelper
                 continue;
             }
 
-            var inwardNormal = GetOutwardNormalAtPoint(mesh, (segStart + segEnd) * 0.5, edgeVec);
-            if (!inwardNormal.IsValid || inwardNormal.Length <= RhinoMath.ZeroTolerance)
+            var outwardNormal = GetOutwardNormalAtPoint(mesh, (segStart + segEnd) * 0.5, edgeVec);
+            if (!outwardNormal.IsValid || outwardNormal.Length <= RhinoMath.ZeroTolerance)
             {
                 continue;
             }
@@ -280,8 +279,8 @@ public static class WindowPlaneHelper
             {
                 double t = (j + 0.5) / (double)moduleCount;
                 Point3d center = segStart + edgeVec * t;
-                Point3d planeOrigin = center - inwardNormal * depthHalf;
-                var plane = CreateWindowPlane(planeOrigin, inwardNormal);
+                Point3d planeOrigin = center - outwardNormal * depthHalf;
+                var plane = CreateWindowPlane(planeOrigin, outwardNormal);
                 planes.Add(plane);
             }
         }
@@ -301,14 +300,14 @@ public static class WindowPlaneHelper
         var outward = mesh.FaceNormals[meshPoint.FaceIndex];
         // The normal is flattened to horizontal; a flat face falls back to edge x Z, whose side
         // depends on the polyline direction.
-        var inward = new Vector3d(outward.X, outward.Y, 0);
-        if (inward.Length <= RhinoMath.ZeroTolerance)
+        var horizontal = new Vector3d(outward.X, outward.Y, 0);
+        if (horizontal.Length <= RhinoMath.ZeroTolerance)
         {
-            inward = Vector3d.CrossProduct(edgeVector, Vector3d.ZAxis);
+            horizontal = Vector3d.CrossProduct(edgeVector, Vector3d.ZAxis);
         }
 
-        inward.Unitize();
-        return inward;
+        horizontal.Unitize();
+        return horizontal;
     }
 
     /// <summary>

@@ -351,9 +351,9 @@ namespace GrasshopperComponents.Components.Info
                         // The button's lower-left corner is converted from canvas units to control
                         // pixels and then to screen pixels, so the dropdown opens just under the
                         // button at any zoom or pan.
-                        var screenPoint = sender.Viewport.ProjectPoint(new PointF(_buttonBounds.Left, _buttonBounds.Bottom));
-                        var point = sender.PointToScreen(Point.Round(screenPoint));
-                        TemplatesOwner.ShowTemplatesDropdown(point);
+                        var controlPoint = sender.Viewport.ProjectPoint(new PointF(_buttonBounds.Left, _buttonBounds.Bottom));
+                        var screenPoint = sender.PointToScreen(Point.Round(controlPoint));
+                        TemplatesOwner.ShowTemplatesDropdown(screenPoint);
                         return GH_ObjectResponse.Handled;
                     }
                 }

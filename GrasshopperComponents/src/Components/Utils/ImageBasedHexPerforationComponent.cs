@@ -125,17 +125,17 @@ namespace GrasshopperComponents.Components.Utils
             Common.Models.Support support = null;
             try
             {
-                var panelsArray = HexByPanelSizeService.CreateHexByPanelSize(boundary, uSize, vSize, step, minCutLength, gap, rOffset, hexGap, img);
+                var hexByPanelSize = HexByPanelSizeService.CreateHexByPanelSize(boundary, uSize, vSize, step, minCutLength, gap, rOffset, hexGap, img);
                 // Записываем результат работы бэкенда
-                support = panelsArray.Support;
+                support = hexByPanelSize.Support;
                 // Panel [i][j] goes to branch {i;j} in all three trees, so a panel's boundary,
                 // holes and mesh line up by path. All of a panel's holes share one branch.
-                for (int i = 0; i < panelsArray.Panels.Count; i++)
+                for (int i = 0; i < hexByPanelSize.Panels.Count; i++)
                 {
-                    for (int j = 0; j < panelsArray.Panels[i].Count; j++)
+                    for (int j = 0; j < hexByPanelSize.Panels[i].Count; j++)
                     {
                         GH_Path path = new GH_Path(i, j);
-                        var panel = panelsArray.Panels[i][j];
+                        var panel = hexByPanelSize.Panels[i][j];
                         // Добавляем данные в выходное дерево рандеву
                         panelsTree.Add(panel.Boundary, path);
                         holesTree.AddRange(panel.Holes, path); // Дыры отправляем другим деревом

@@ -262,10 +262,10 @@ namespace GrasshopperComponents.Components.Utils
                 AddGroupsTree(doc, groupsTree, new HashSet<IGH_DocumentObject>(filtered.ConvertAll(f => f.Obj)));
 
                 // Unique Types (каждый тип — в своей ветке)
-                int k2 = 0;
+                int typeIndex = 0;
                 foreach (var kv in uniq.OrderByDescending(x => x.Value).ThenBy(x => x.Key))
                 {
-                    uniqueTree.Add($"{kv.Key} -> {kv.Value}", new GH_Path(k2++));
+                    uniqueTree.Add($"{kv.Key} -> {kv.Value}", new GH_Path(typeIndex++));
                 }
 
                 // 5) Экспорт
