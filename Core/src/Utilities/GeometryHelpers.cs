@@ -11,20 +11,19 @@ public static class GeometryHelpers
 {
     public static bool IntersectRaySegment2D(Point2d rayOrigin, Vector2d rayDir, Point2d segmentStart, Point2d segmentEnd)
     {
-        Vector2d rayDirection = rayDir;
         Vector2d segmentDirection = new(segmentEnd.X - segmentStart.X, segmentEnd.Y - segmentStart.Y);
         Vector2d startToOrigin = new(segmentStart.X - rayOrigin.X, segmentStart.Y - rayOrigin.Y);
 
         // A zero cross product means the ray and segment are parallel; collinear overlaps also
         // count as misses.
-        double det = rayDirection.X * segmentDirection.Y - rayDirection.Y * segmentDirection.X;
+        double det = rayDir.X * segmentDirection.Y - rayDir.Y * segmentDirection.X;
         if (Math.Abs(det) < 1e-9)
         {
             return false;
         }
 
         double t = (startToOrigin.X * segmentDirection.Y - startToOrigin.Y * segmentDirection.X) / det;
-        double u = (startToOrigin.X * rayDirection.Y - startToOrigin.Y * rayDirection.X) / det;
+        double u = (startToOrigin.X * rayDir.Y - startToOrigin.Y * rayDir.X) / det;
         // t is the distance along the ray in units of rayDir, u the fraction along the segment, so
         // both endpoints count as hits.
         return t >= 0 && u >= 0 && u <= 1;

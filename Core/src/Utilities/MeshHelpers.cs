@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Rhino;
 using Rhino.Collections;
 using Rhino.Geometry;
 
@@ -27,7 +28,7 @@ public static class MeshHelpers
 
         double baseZ = contour[0].Z;
         // The tolerance is about 2^-26, so near-flat contours still pass.
-        if (contour.Any(p => Math.Abs(p.Z - baseZ) > 1.490116119385e-08))
+        if (contour.Any(p => Math.Abs(p.Z - baseZ) > RhinoMath.SqrtEpsilon))
         {
             throw new ArgumentException("All contour points must have the same Z coordinate.", nameof(contour));
         }

@@ -48,7 +48,7 @@ public class BaselineSolarEnvelopeService
         }
 
         // 设置一个体量高度上限
-        const double HeightLimit = 1_000_000.0;
+        const double HeightLimit = SunMeshHelper.DEFAULT_HEIGHT_LIMIT;
 
         return SunMeshHelper.GetLowestIntersectionHeights(coneDataList, grid, HeightLimit);
     }

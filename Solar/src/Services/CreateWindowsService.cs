@@ -50,7 +50,7 @@ namespace Solar.Services
             if (points != null && points.Count > 0)
             {
                 // Strategy: Points -> Vertical Planes
-                planes = Solar.Utilities.WindowPlaneHelper.ProjectPointsToMeshPlanes(points, meshes, depths, 0.1);
+                planes = WindowPlaneHelper.ProjectPointsToMeshPlanes(points, meshes, depths, 0.1);
                 // The window count follows the planes produced, so a point that yields no plane
                 // also yields no window and shrinks the count the per-window lists must match.
                 targetCount = planes.Count;
@@ -62,7 +62,7 @@ namespace Solar.Services
                 double defaultWinHeight = ResolveValue(windowHeights, 0, 1500.0);
                 // Only the first depth (or 380 when none is given) shapes the edge planes;
                 // per-window depths apply later to each Window only.
-                double defaultDepth = ResolveValue(depths, 0, 380.0);
+                double defaultDepth = ResolveValue(depths, 0, Window.DEFAULT_DEPTH);
                 
                 // Plane generation uses index 0 of windowHeights and depths before the list
                 // lengths are checked, so a mismatched list still influences the planes before the
@@ -86,9 +86,9 @@ namespace Solar.Services
             // 3. Create windows
             for (int i = 0; i < targetCount; i++)
             {
-                double width = ResolveValue(widths, i, 1500.0);
-                double openingHeight = ResolveValue(openingHeights, i, 1500.0);
-                double depth = ResolveValue(depths, i, 380.0);
+                double width = ResolveValue(widths, i, Window.DEFAULT_WIDTH);
+                double openingHeight = ResolveValue(openingHeights, i, Window.DEFAULT_HEIGHT);
+                double depth = ResolveValue(depths, i, Window.DEFAULT_DEPTH);
                 
                 // planes and the resolved values share index i, which is why the length checks
                 // above must run first.

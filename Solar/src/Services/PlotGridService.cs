@@ -185,8 +185,6 @@ namespace Solar.Services;
                 throw new ArgumentOutOfRangeException(nameof(grid.CellSize));
             }
 
-            var usedCellSize = grid.CellSize;
-            var cellsByIndex = grid.Cells.ToDictionary(x => x.Key, x => x.Value);
             var acc = new Dictionary<GridIndex, (double Sum, int Count)>();
 
             // Sums each grid node's heights so a node shared by up to four cells is averaged.
@@ -220,11 +218,11 @@ namespace Solar.Services;
             {
                 // A node's Z is the mean of the cells touching it. With cells at heights 2 and 4
                 // sharing an edge, the two shared nodes get 3.
-                nodeZ[entry.Key] = entry.Value.Sum / (double)entry.Value.Count;
+                nodeZ[entry.Key] = entry.Value.Sum / entry.Value.Count;
             }
 
             // Build cells lookup set for fast presence checks
-            var cellset = new HashSet<GridIndex>(cellsByIndex.Keys);
+            var cellset = new HashSet<GridIndex>(grid.Cells.Keys);
             var components = new List<List<GridIndex>>();
             // Only 4-neighbours connect cells, so cells meeting at a corner alone end up in
             // separate meshes.
@@ -279,8 +277,8 @@ namespace Solar.Services;
 
                     // Vertex positions come from grid indices times CellSize, with no grid origin
                     // applied.
-                    var x = node.I * usedCellSize;
-                    var y = node.J * usedCellSize;
+                    var x = node.I * grid.CellSize;
+                    var y = node.J * grid.CellSize;
                     var z = nodeZ[node];
                     
                     var newIdx = mesh.Vertices.Add(x, y, z);

@@ -129,8 +129,6 @@ public class SolarEnvelopeService
         var workingGrid = grid.Duplicate();
         var workingWindows = activeWindows.Select(w => w.Copy()).ToList();
 
-        var maxHeight = DEFAULT_MAX_HEIGHT;
-
         while (true)
         {
             // Locks any cell that cannot take another full step without passing 300 m. Example:
@@ -138,7 +136,7 @@ public class SolarEnvelopeService
             // 298,000 is locked.
             foreach (var kvp in workingGrid.Cells.Where(c => !c.Value.Locked))
             {
-                if (kvp.Value.Height + workingGrid.CellSize > maxHeight)
+                if (kvp.Value.Height + workingGrid.CellSize > DEFAULT_MAX_HEIGHT)
                 {
                     kvp.Value.Locked = true;
                 }
@@ -200,7 +198,6 @@ public class SolarEnvelopeService
         var workingWindows = activeWindows.Select(w => w.Copy()).ToList();
 
         var raiseStep = workingGrid.CellSize;
-        var maxHeight = DEFAULT_MAX_HEIGHT;
 
         var anyChanges = true;
 
@@ -220,7 +217,7 @@ public class SolarEnvelopeService
                 if (cell.Locked) continue;
                 // Over-height cells are skipped but left unlocked. The cell-size check then keeps
                 // skipping them on later passes.
-                if (cell.Height + raiseStep > maxHeight) continue;
+                if (cell.Height + raiseStep > DEFAULT_MAX_HEIGHT) continue;
 
                 // The trial is built from prePassGrid, not workingGrid, so it includes raises
                 // already accepted earlier in this pass.

@@ -9,10 +9,6 @@ namespace Solar.Services
 {
     public class WindowInsolationService
     {
-        /// <summary>
-        /// PARTIAL_EXTRA_HOURS is not read below; the partial check adds a literal 30 minutes
-        /// instead.
-        /// </summary>
         private const double PARTIAL_EXTRA_HOURS = 0.5;
         private const double PARTIAL_COMPLIANCE_MIN_RUN_MINUTES = 60;
 
@@ -30,7 +26,6 @@ namespace Solar.Services
         {
             var updatedWindow = window.Copy();
             var sunVectors = config.SunVectors;
-            var totalVectors = sunVectors.Count;
             var evaluationMeshes = contextMeshes?.Where(m => m != null).ToList() ?? new List<Mesh>();
             // The map is built from the original window, not the copy.
             var preparedVectorsMap = PrepareVectorsMap(window.VectorsMap, sunVectors, trustExistingMap);
@@ -177,7 +172,7 @@ namespace Solar.Services
             int required = (int)Math.Ceiling(config.RequiredInsolationMinutes / (double)config.MinutesPerVector);
             // Partial compliance needs the required time plus 30 minutes in total, e.g. (120+30)/5
             // = 30 vectors.
-            int requiredPartial = (int)Math.Ceiling((config.RequiredInsolationMinutes + 30d) / config.MinutesPerVector);
+            int requiredPartial = (int)Math.Ceiling((config.RequiredInsolationMinutes + PARTIAL_EXTRA_HOURS * 60) / config.MinutesPerVector);
             int currentRun = 0;
             int maxRun = 0;
             int cumulativeSunlitVectors = 0;

@@ -85,16 +85,15 @@ public static class SunMeshHelper
         mesh.Normals.ComputeNormals();
         mesh.Compact();
 
-        var o = origin;
         var p0 = endPts[0];
         var p1 = endPts[1];
         // The boundary planes pass through the apex and the first two (and last two) ray ends,
         // i.e. the planes of the first and last fan faces.
-        var planeFirst = new Plane(o, p0, p1);
+        var planeFirst = new Plane(origin, p0, p1);
 
         var pLast0 = endPts[n - 2];
         var pLast1 = endPts[n - 1];
-        var planeLast = new Plane(o, pLast0, pLast1);
+        var planeLast = new Plane(origin, pLast0, pLast1);
 
         return new ConicMeshData
         {

@@ -190,7 +190,7 @@ public static class WindowPlaneHelper
     /// <param name="windowHeight">默认窗户高度相对于基线的高度（毫米）。</param>
     /// <param name="depth">窗户总深度（毫米）。</param>
     /// <returns>窗户平面列表。</returns>
-    public static List<Plane> GenerateFromMeshEdges(List<Mesh> meshes, double windowHeight = 1500, double depth = 380 )
+    public static List<Plane> GenerateFromMeshEdges(List<Mesh> meshes, double windowHeight = 1500, double depth = Window.DEFAULT_DEPTH)
     {
         var planes = new List<Plane>();
         if (meshes == null || meshes.Count == 0)
@@ -334,7 +334,7 @@ public static class WindowPlaneHelper
 
     private static double ResolveDepthValue(List<double> depths, int index)
     {
-        const double fallbackDepth = 380.0;
+        const double fallbackDepth = Window.DEFAULT_DEPTH;
         if (depths is null || depths.Count == 0)
         {
             return fallbackDepth;

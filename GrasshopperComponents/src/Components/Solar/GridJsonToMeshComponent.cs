@@ -86,15 +86,15 @@ namespace GrasshopperComponents.Components.Solar
             // mesh is built, so no partial output is set.
             for (int i = 0; i < grid.Cells.Count; i++)
             {
-                // The list is rebuilt on every pass and ElementAt walks the collection from the
-                // start each time, so this check is quadratic in the cell count.
-                var cellList = grid.Cells.Values.ToList(); // превращаем в список
-                
-                double height = grid.Cells.Values.ElementAt(i).Height;
-                
+                // ElementAt walks the collection from the start each time, so this check is
+                // quadratic in the cell count.
+                var cell = grid.Cells.Values.ElementAt(i);
+
+                double height = cell.Height;
+
                 if (double.IsNaN(height) || double.IsInfinity(height) || height < 0)
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Invalid height in cell #{i} (ID: {cellList[i].Index}): {height}. Must be finite and >= 0.");
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Invalid height in cell #{i} (ID: {cell.Index}): {height}. Must be finite and >= 0.");
                     
                     return;
                 }

@@ -5,6 +5,7 @@ using Rhino.Geometry;
 
 using Solar.Models;
 using Solar.Services;
+using Solar.Utilities;
 
 namespace GrasshopperComponents.Components.Solar
 {
@@ -60,8 +61,8 @@ namespace GrasshopperComponents.Components.Solar
             }
 
             var service = new SunMeshIntersectionService();
-            // 1e6 is passed to the service as a length limit in model units.
-            var updatedCells = service.GetLowestIntersectionHeights(meshes, cells, points, 1e6);
+            // The default height limit is passed to the service as a length limit in model units.
+            var updatedCells = service.GetLowestIntersectionHeights(meshes, cells, points, SunMeshHelper.DEFAULT_HEIGHT_LIMIT);
 
             var outHeights = new List<double>(updatedCells.Count);
             var outPoints = new List<Point3d>(points);

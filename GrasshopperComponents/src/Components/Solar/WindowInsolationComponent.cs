@@ -74,22 +74,20 @@ namespace GrasshopperComponents.Components.Solar
             object? windowObj = null;
             // The window must be present, must extract as a Window, and must pass IsValid; any
             // failure aborts the solve before any output is set.
-            if (!DA.GetData(1, ref windowObj) || !TryExtract(windowObj, out Window? windowOpt) || windowOpt == null || !windowOpt.IsValid())
+            if (!DA.GetData(1, ref windowObj) || !TryExtract(windowObj, out Window? window) || window == null || !window.IsValid())
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error,
                     "A valid Window object from CreateWindowsComponent is required.");
                 return;
             }
-            var window = windowOpt;
 
             object? configObj = null;
-            if (!DA.GetData(2, ref configObj) || !TryExtract(configObj, out ProjectConfig? configOpt) || configOpt == null || !configOpt.IsValid())
+            if (!DA.GetData(2, ref configObj) || !TryExtract(configObj, out ProjectConfig? projectConfig) || projectConfig == null || !projectConfig.IsValid())
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error,
                     "A valid ProjectConfig from SunCalcComponent is required.");
                 return;
             }
-            var projectConfig = configOpt;
             #endregion
 
             #region Calculate
@@ -122,7 +120,7 @@ namespace GrasshopperComponents.Components.Solar
         /// no Unblocked entry gives "0". Runs are not merged across the end of the list.
         /// </summary>
         internal static string FormatInsolationMinutes(
-            List<global::Solar.Models.Window.VectorBlockReason>? vectorsMap, int minutesPerVector)
+            List<Window.VectorBlockReason>? vectorsMap, int minutesPerVector)
         {
             if (vectorsMap == null || vectorsMap.Count == 0) return "0";
 

@@ -563,10 +563,7 @@ namespace GrasshopperComponents.Components.Utils
                     // catch below sends it to the fallback as well.
                     if (Activator.CreateInstance(type) is GH_AssemblyInfo info)
                     {
-                        var nm = info.Name;
-                        var ver = info.Version;
-                        var id = info.Id;
-                        return (nm, ver, id.ToString());
+                        return (info.Name, info.Version, info.Id.ToString());
                     }
                 }
             }
@@ -669,9 +666,8 @@ namespace GrasshopperComponents.Components.Utils
             bool firstP = true;
             foreach (var kv in byPlugin)
             {
-                // The two statements share one line but run in sequence: a comma goes before every
-                // entry except the first.
-                if (!firstP) sb.Append(","); firstP = false;
+                if (!firstP) sb.Append(",");
+                firstP = false;
 
                 var key = kv.Key;
                 var list = kv.Value;
