@@ -89,7 +89,7 @@ public class BaselineSolarEnvelopeService
         int total = Math.Min(window.VectorsMap.Count, config.SunVectors.Count);
         for (int i = 0; i < total; i++)
         {
-            // Only dead-angle hours are removed; FacadeFacingAway hours stay in the cone.
+            // Only dead-angle hours are removed; Undefined hours stay in the cone.
             if (window.VectorsMap[i] != Window.VectorBlockReason.BlockedByDeadAngle)
             {
                 vectors.Add(config.SunVectors[i]);

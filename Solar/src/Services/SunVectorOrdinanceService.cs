@@ -159,9 +159,7 @@ namespace Solar.Services
 
         public List<Vector3d> GenerateOrdinanceVectors(double latitude, int stepMinutes = 5)
         {
-            var ordinanceSunVectors = GenerateOrdinanceSunVectors(latitude, stepMinutes);
-            var ordinanceVectors = ordinanceSunVectors.Vectors;
-            return ordinanceVectors;
+            return GenerateOrdinanceSunVectors(latitude, stepMinutes).Vectors;
         }
 
         private static Plane CalculateSunPathPlane(double latitude, double declination)
