@@ -54,8 +54,7 @@ namespace Solar.Services
                 calculationDate = "Apr 22 / Aug 22";
             }
 
-            // Exclusion time: 1.5 hours for northern, 1 hour for central/southern
-            int exclusionMinutes = latitude > 58 ? 90 : 60;
+            int exclusionMinutes = ExclusionMinutes(latitude);
 
             // Calculate sunrise and sunset for the calculation date
             double latRad = Math.PI * latitude / 180.0;
@@ -148,7 +147,7 @@ namespace Solar.Services
             // LATE FILTER: Exclusion zone filter
             // - If latitude > 58, remove 1.5 hours worth of vectors from each end (sunset/sunrise)
             // - If latitude <= 58, remove 1 hour worth of vectors from each end (sunset/sunrise)
-            int exclusionSteps = (int)Math.Round((latitude > 58 ? 90.0 : 60.0) / stepMinutes);
+            int exclusionSteps = (int)Math.Round(ExclusionMinutes(latitude) / (double)stepMinutes);
             // Removing the tail first keeps the start index at 0 valid for the second removal.
             vectors.RemoveRange(vectors.Count - exclusionSteps, exclusionSteps); // Remove from sunset end
             vectors.RemoveRange(0, exclusionSteps);                              // Remove from sunrise end
@@ -161,6 +160,12 @@ namespace Solar.Services
         {
             return GenerateOrdinanceSunVectors(latitude, stepMinutes).Vectors;
         }
+
+        /// <summary>
+        /// Exclusion time: 1.5 hours for northern (above 58 degrees), 1 hour for central/southern.
+        /// The info and the vector filter both read it, so they always agree.
+        /// </summary>
+        private static int ExclusionMinutes(double latitude) => latitude > 58 ? 90 : 60;
 
         private static Plane CalculateSunPathPlane(double latitude, double declination)
         {
