@@ -446,11 +446,7 @@ public class SolarEnvelopeService
         List<(Point2d p1, Point2d p2)> grid2DEdges,
         Window resultWindow)
     {
-        // A map whose length differs from the vector count is rebuilt, because its indices would
-        // not match.
-        var vectorStatusList = resultWindow.VectorsMap is null || resultWindow.VectorsMap.Count != sunVectors.Count
-            ? Enumerable.Repeat(Window.VectorBlockReason.Undefined, sunVectors.Count).ToList()
-            : new List<Window.VectorBlockReason>(resultWindow.VectorsMap);
+        var vectorStatusList = CopyMapOrUndefined(resultWindow.VectorsMap, sunVectors.Count);
 
         for (int vectorIndexInArray = 0; vectorIndexInArray < vectorStatusList.Count; vectorIndexInArray++)
         {
@@ -490,11 +486,7 @@ public class SolarEnvelopeService
         List<Mesh>? contextMeshes,
         Window resultWindow)
     {
-        // An input map whose length does not match the sun vectors is thrown away, so indices
-        // always line up with SunVectors.
-        var vectorStatusList = resultWindow.VectorsMap != null && resultWindow.VectorsMap.Count == sunVectors.Count
-            ? new List<Window.VectorBlockReason>(resultWindow.VectorsMap)
-            : Enumerable.Repeat(Window.VectorBlockReason.Undefined, sunVectors.Count).ToList();
+        var vectorStatusList = CopyMapOrUndefined(resultWindow.VectorsMap, sunVectors.Count);
 
         // Track grid blocking in a parallel array, not in VectorsMap, so a later context
         // blockage can replace a temporary Undefined marker without losing the distinction.
@@ -581,6 +573,17 @@ public class SolarEnvelopeService
 
         resultWindow.VectorsMap = vectorStatusList;
         return resultWindow;
+    }
+
+    /// <summary>
+    /// A copy of the input map, or all Undefined when there is none or its length does not match
+    /// the sun vectors, so indices always line up with SunVectors.
+    /// </summary>
+    private static List<Window.VectorBlockReason> CopyMapOrUndefined(List<Window.VectorBlockReason>? map, int vectorCount)
+    {
+        return map != null && map.Count == vectorCount
+            ? new List<Window.VectorBlockReason>(map)
+            : Enumerable.Repeat(Window.VectorBlockReason.Undefined, vectorCount).ToList();
     }
 
     private List<(Point2d p1, Point2d p2)> BuildGrid2DEdges(Grid grid)
